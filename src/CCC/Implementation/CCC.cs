@@ -1,0 +1,27 @@
+using System;
+
+using PRIRETIA.ACE.MOM.Foundation;
+using PRIRETIA.ACE.MOM.Foundation.Private;
+
+using PRIRETIA.ACE.LOG.Foundation;
+using PRIRETIA.ACE.LOG.Foundation.Private;
+
+using PRIRETIA.ACE.CLI.Foundation;
+using PRIRETIA.ACE.CLI.Foundation.Private;
+
+
+namespace PRIRETIA.ACE.CCC.Implementation 
+{
+    public static class CCC
+    {
+        /// <summary>
+        /// Hands the command-line arguments to the main controller and runs it.
+        /// </summary>
+        public static void Main(String[] args)
+        {
+            CCC_Main ccc = new CCC_Main(args);
+
+            ccc.Run();
+        }
+    }
+}
