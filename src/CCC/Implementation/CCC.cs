@@ -1,13 +1,10 @@
 using System;
 
 using PRIRETIA.ACE.MOM.Foundation;
-using PRIRETIA.ACE.MOM.Foundation.Private;
 
 using PRIRETIA.ACE.LOG.Foundation;
-using PRIRETIA.ACE.LOG.Foundation.Private;
 
 using PRIRETIA.ACE.CLI.Foundation;
-using PRIRETIA.ACE.CLI.Foundation.Private;
 
 
 namespace PRIRETIA.ACE.CCC.Implementation 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using PRIRETIA.ACE.LOG.Foundation;
 using PRIRETIA.ACE.CLI.Foundation;
-using PRIRETIA.ACE.LOG.Foundation.Private;
 using Microsoft.Win32;
 using System.Globalization;
 

@@ -2,7 +2,6 @@ using System;
 
 using PRIRETIA.ACE.CLI.Foundation;
 using PRIRETIA.ACE.LOG.Foundation;
-using PRIRETIA.ACE.LOG.Foundation.Private;
 
 namespace PRIRETIA.ACE.CCC.Implementation 
 {
