@@ -147,22 +147,6 @@ namespace PRIRETIA.ACE.Common
                                 {
                                     string givenPath = (string)valueOfValuePairsKey;
 
-                                    // If 64bit, replace software with software\Wow6432Node
-                                    int ptrSize2 = IntPtr.Size;
-
-                                    // The value data is an absolute path under HKCU, and on 64-bit
-                                    // it is redirected into Wow6432Node the same way as the source
-                                    // key path.
-                                    if (8 == ptrSize2)
-                                    {
-                                        //*Small* mod (replace Software with Software\Wow6432Node)
-                                        givenPath = givenPath.ToLower(CultureInfo.InvariantCulture);
-                                        if (!givenPath.Contains(Software_Wow6432Node_Name))
-                                        {
-                                            givenPath = givenPath.Replace(Software_Name.ToLower(CultureInfo.InvariantCulture), Software_Wow6432Node_Name.ToLower(CultureInfo.InvariantCulture));
-                                        }
-                                    }
-
                                     // The key is opened writable because DeleteValue needs write
                                     // access; opening it read-only would make the delete throw
                                     // UnauthorizedAccessException.

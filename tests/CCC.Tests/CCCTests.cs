@@ -143,6 +143,21 @@ namespace PRIRETIA.ACE.CCC.Tests
         }
 
         [Fact]
+        public void KeysToBeRemovedDeleteListedValues()
+        {
+            string removals = @"Software\Wow6432Node\PRIRETIA\ACE\KeysToBeRemoved\Settings";
+            string components = UserRoot + @"Settings\CLI\Components";
+            Set(Registry.LocalMachine, removals, "CLI:old", components);
+            Set(Registry.LocalMachine, removals, "kept", components);
+            Set(Registry.CurrentUser, components, "old", "Information");
+            Set(Registry.CurrentUser, components, "kept", "Information");
+
+            Start("Information");
+            Assert.Null(Get(components, "old"));
+            Assert.Equal("Information", Get(components, "kept"));
+        }
+
+        [Fact]
         public void SkinsAreRecordedOnce()
         {
             string temp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
