@@ -27,7 +27,7 @@ namespace PRIRETIA.ACE.CCC.Implementation
 
         internal void Run()
         {
-            if (Args_ == null || Args_.Length == 0)
+            if (Args_.Length == 0)
             {
                 LogMessages.LogError("Usage: CCC <component>");
                 Environment.ExitCode = 1;
