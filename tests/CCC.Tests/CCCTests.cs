@@ -188,17 +188,34 @@ namespace PRIRETIA.ACE.CCC.Tests
         [Fact]
         public void SecondCopyIsRefused()
         {
-            SingleInstance running = null;
-            OnNewThread(() => running = new SingleInstance("PRIRETIA.ACE.CCC.Preferences"));
-            using (running)
+            SingleInstance running = new SingleInstance("PRIRETIA.ACE.CCC.Preferences");
+            Assert.Equal("", Start("Preferences"));
+            Assert.Contains("Component [Preferences] is already running.", Error_);
+            Assert.Equal(1, Environment.ExitCode);
+
+            // Copies that wait take the component in turn once the running copy ends.
+            int waited = 0;
+            CountdownEvent opened = new CountdownEvent(2);
+            ThreadStart waiter = () =>
             {
-                Assert.Equal("", Start("Preferences"));
-                Assert.Contains("Component [Preferences] is already running.", Error_);
-                Assert.Equal(1, Environment.ExitCode);
-            }
-            // The refused copy's handle keeps the name until it is collected.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
+                using (SingleInstance waiting = new SingleInstance("PRIRETIA.ACE.CCC.Preferences"))
+                {
+                    opened.Signal();
+                    if (waiting.Wait(1000))
+                    {
+                        Interlocked.Increment(ref waited);
+                    }
+                }
+            };
+            Thread first = new Thread(waiter), second = new Thread(waiter);
+            first.Start();
+            second.Start();
+            opened.Wait();
+            running.Dispose();
+            first.Join();
+            second.Join();
+            Assert.Equal(2, waited);
+            Assert.Equal("Component [Preferences]", Start("Preferences"));
         }
     }
 }

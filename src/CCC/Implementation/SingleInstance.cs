@@ -15,8 +15,8 @@ namespace PRIRETIA.ACE.CCC.Implementation
 
         internal SingleInstance(string componentFullName)
         {
-            // Owned_ is true only when this call created the mutex, which marks the first running
-            // copy.
+            // Owned_ is true while this copy holds the mutex: the creating copy takes it here, and a
+            // later copy when its Wait succeeds.
             ProcessSync_ = new Mutex(false, componentFullName, out Owned_);
 
             if (Owned_)
@@ -43,25 +43,28 @@ namespace PRIRETIA.ACE.CCC.Implementation
 
         internal bool Wait(int msecs_)
         {
-            return ProcessSync_.WaitOne(msecs_, false);
+            Owned_ = ProcessSync_.WaitOne(msecs_, false);
+            return Owned_;
         }
 
         /// <summary>
-        /// Only the creating copy closes the mutex; other copies leave their handle open.
+        /// Every copy closes its handle to the mutex.
         /// </summary>
         private void Release()
         {
-            if (Owned_)
-            {
-                ProcessSync_.Close();
-                Owned_ = false;
-            }
+            ProcessSync_.Close();
+            Owned_ = false;
         }
 
 
         #region IDisposable
         public void Dispose()
         {
+            if (Owned_)
+            {
+                // Only the holding thread may release the mutex, so the finalizer just closes it.
+                ProcessSync_.ReleaseMutex();
+            }
             Release();
             GC.SuppressFinalize(this);
         }
