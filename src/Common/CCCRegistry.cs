@@ -120,7 +120,7 @@ namespace PRIRETIA.ACE.Common
                 }
 
                 //Open the child sub-key
-                Microsoft.Win32.RegistryKey sourceRemoveKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(SourceRemoveRoot);
+                using (Microsoft.Win32.RegistryKey sourceRemoveKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(SourceRemoveRoot))
                 // A missing KeysToBeRemoved subkey means there is nothing to remove, and that is
                 // not an error.
                 if (sourceRemoveKey != null)
@@ -150,7 +150,7 @@ namespace PRIRETIA.ACE.Common
                                     // The key is opened writable because DeleteValue needs write
                                     // access; opening it read-only would make the delete throw
                                     // UnauthorizedAccessException.
-                                    Microsoft.Win32.RegistryKey subKeyKeyPath = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(givenPath, true);
+                                    using (Microsoft.Win32.RegistryKey subKeyKeyPath = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(givenPath, true))
                                     if (subKeyKeyPath != null)
                                     {
                                         // This will do nothing if value does not exist - error is not thrown
@@ -217,9 +217,10 @@ namespace PRIRETIA.ACE.Common
                 // If the machine-wide defaults are absent, nothing is created under HKCU.
                 if (sourceKey != null)
                 {
-                        //Open or create the destination wow6432nod sub-key
-                        Microsoft.Win32.RegistryKey destinationKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(destination);
-
+                    //Open or create the destination wow6432nod sub-key
+                    using (sourceKey)
+                    using (Microsoft.Win32.RegistryKey destinationKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(destination))
+                    {
                         // Both lists are read before any writes, so the values and subkeys are
                         // taken from a single point in time.
                         string[] valueNames = sourceKey.GetValueNames();
@@ -272,6 +273,7 @@ namespace PRIRETIA.ACE.Common
                                 CloneOneRegistryKey(perTurnSource, perTurnDestination, forceCopy);
                             }
                         }
+                    }
                 }
 
                 //Everything is cloned!
@@ -328,8 +330,10 @@ namespace PRIRETIA.ACE.Common
                 Microsoft.Win32.RegistryKey sourceKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(source);
                 if (sourceKey != null)
                 {
-                        //Open the destination subkey in HKCU
-                        Microsoft.Win32.RegistryKey destinationKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(destination);
+                    //Open the destination subkey in HKCU
+                    using (sourceKey)
+                    using (Microsoft.Win32.RegistryKey destinationKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(destination))
+                    {
                         string sourceFingerPrint = sourceKey.GetValue(FingerPrint_Name) as string;
                         // Without a source fingerprint there is never a forced copy.
                         if (sourceFingerPrint != null)
@@ -345,6 +349,7 @@ namespace PRIRETIA.ACE.Common
                                 }
                             }
                         }
+                    }
                 }
             }
             catch (ArgumentNullException)
