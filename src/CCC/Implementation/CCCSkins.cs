@@ -42,7 +42,7 @@ namespace PRIRETIA.ACE.CCC.Implementation
 
             // Looks for branded skins and regular skins availible and updates
             // them in the registry
-            Dictionary<string, Flesh> fleshList = new Dictionary<string, Flesh>();
+            Dictionary<string, Skin> skinList = new Dictionary<string, Skin>();
 
                 PackageInfo brandingPackageInfo = Settings.ReadPackage(BRANDING_PACKAGE);
                 if (brandingPackageInfo.Location != null && !brandingPackageInfo.Location.Equals(string.Empty))
@@ -50,30 +50,30 @@ namespace PRIRETIA.ACE.CCC.Implementation
                     // Branded skins sit in a Skins subfolder of the branding package, while the
                     // skins package holds skin folders at its root.
                     string brandingFolder = Path.Combine(brandingPackageInfo.Location, SKINS_FOLDER);
-                    PopulateSkinListFromFolder(brandingFolder, ref fleshList);
+                    PopulateSkinListFromFolder(brandingFolder, ref skinList);
                 }
 
-                PackageInfo urbackPackageInfo = Settings.ReadPackage(SKINS_PACKAGE);
-                if (urbackPackageInfo.Location != null && !urbackPackageInfo.Location.Equals(string.Empty))
+                PackageInfo skinsPackageInfo = Settings.ReadPackage(SKINS_PACKAGE);
+                if (skinsPackageInfo.Location != null && !skinsPackageInfo.Location.Equals(string.Empty))
                 {
-                    PopulateSkinListFromFolder(urbackPackageInfo.Location, ref fleshList);
+                    PopulateSkinListFromFolder(skinsPackageInfo.Location, ref skinList);
                 }
 
                 // When no skin is found the key is not created, so the scan runs again on the next
                 // start.
-                if (fleshList.Count > 0)
+                if (skinList.Count > 0)
                 {
                     using (RegistryKey skinsKey = Registry.CurrentUser.CreateSubKey(REG_KEY_SKINS))
                     {
                         RegistryKey skinRegistry;
-                        foreach (Flesh flesh in fleshList.Values)
+                        foreach (Skin skin in skinList.Values)
                         {
-                            skinRegistry = skinsKey.CreateSubKey(flesh.SkinName);
+                            skinRegistry = skinsKey.CreateSubKey(skin.SkinName);
                             try
                             {
-                                skinRegistry.SetValue(REG_VALUE_SKIN_ROOT, flesh.RootName);
-                                skinRegistry.SetValue(REG_VALUE_SKIN_NAME, flesh.SkinName);
-                                skinRegistry.SetValue(REG_VALUE_SKIN_FILE, flesh.FileName);
+                                skinRegistry.SetValue(REG_VALUE_SKIN_ROOT, skin.RootName);
+                                skinRegistry.SetValue(REG_VALUE_SKIN_NAME, skin.SkinName);
+                                skinRegistry.SetValue(REG_VALUE_SKIN_FILE, skin.FileName);
                             }
                             finally
                             {
@@ -96,7 +96,7 @@ namespace PRIRETIA.ACE.CCC.Implementation
         /// Scan specified folder for skins and add them to the skin list
         /// Throw Exception if there was an error
         /// </summary>           
-        private static void PopulateSkinListFromFolder(string folder, ref Dictionary<string, Flesh> fleshList)
+        private static void PopulateSkinListFromFolder(string folder, ref Dictionary<string, Skin> skinList)
         {
             // A missing folder is logged and skipped so the other package can still be scanned.
             if (!Directory.Exists(folder))
@@ -134,7 +134,7 @@ namespace PRIRETIA.ACE.CCC.Implementation
                 string skinName = Path.GetFileNameWithoutExtension(skinFile);
                 // Branding is scanned first, so a branded skin keeps its name and a later skin
                 // with the same file name is skipped and logged, not overwritten.
-                if (fleshList.ContainsKey(skinName))
+                if (skinList.ContainsKey(skinName))
                 {
                     LogMessages.LogError("Skipping skin [" + skinName + "] when scanning for skins. Duplicate skin name.");
                     continue;
@@ -143,7 +143,7 @@ namespace PRIRETIA.ACE.CCC.Implementation
                 // The path becomes relative by removing the scanned folder text, which is the same
                 // value stored as the root, so root plus file rebuilds the full path.
                 string relativeFile = skinFile.Replace(folder, "");
-                fleshList.Add(skinName, new Flesh(folder, skinName, relativeFile, false));
+                skinList.Add(skinName, new Skin(folder, skinName, relativeFile, false));
             }
         }
     }

@@ -3,9 +3,9 @@ namespace PRIRETIA.ACE.CLI.Foundation
     /// <summary>
     /// One skin: the scanned root folder, the skin's name and its file relative to the root.
     /// </summary>
-    internal sealed class Flesh
+    internal sealed class Skin
     {
-        internal Flesh(string rootName, string skinName, string fileName, bool isDefault)
+        internal Skin(string rootName, string skinName, string fileName, bool isDefault)
         {
             RootName = rootName;
             SkinName = skinName;
