@@ -106,9 +106,9 @@ namespace PRIRETIA.ACE.CCC.Implementation
             }
 
             string[] folders = Directory.GetDirectories(folder);
-            foreach (string fold in folders)
+            foreach (string skinFolder in folders)
             {
-                string[] files = Directory.GetFiles(fold, @"*.uis", SearchOption.TopDirectoryOnly);
+                string[] files = Directory.GetFiles(skinFolder, @"*.uis", SearchOption.TopDirectoryOnly);
                 string skinFile = null;
                 int skinFileCount = 0;
                 foreach (string file in files)
@@ -127,7 +127,7 @@ namespace PRIRETIA.ACE.CCC.Implementation
                 // single file could be recorded for it.
                 if (skinFileCount != 1)
                 {
-                    LogMessages.LogError("Skipping [" + fold + "] when scanning for skins. There should be exactly one skin file.");
+                    LogMessages.LogError("Skipping [" + skinFolder + "] when scanning for skins. There should be exactly one skin file.");
                     continue;
                 }
 

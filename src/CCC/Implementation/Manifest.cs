@@ -60,17 +60,17 @@ namespace PRIRETIA.ACE.CCC.Implementation
                         var names = name.Split(',');
                         if (null != names && 0 < names.Length)
                         {
-                            foreach (var nme in names)
+                            foreach (var alias in names)
                             {
-                                if (null != nme)
+                                if (null != alias)
                                 {
-                                    string realNme = nme.Trim();
+                                    string aliasName = alias.Trim();
                                     // Blank entries such as those from "a,,b" are skipped.
-                                    if (0 < realNme.Length)
+                                    if (0 < aliasName.Length)
                                     {
-                                        if ((xcLocal = manifest.Components.Find(realNme)) != null)
+                                        if ((xcLocal = manifest.Components.Find(aliasName)) != null)
                                         {
-                                            componentName = realNme;
+                                            componentName = aliasName;
                                             ok = true;
                                             // The first alias found wins; later ones are not
                                             // tried.

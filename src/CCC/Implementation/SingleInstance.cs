@@ -41,9 +41,9 @@ namespace PRIRETIA.ACE.CCC.Implementation
             }
         }
 
-        internal bool Wait(int msecs_)
+        internal bool Wait(int msecs)
         {
-            Owned_ = ProcessSync_.WaitOne(msecs_, false);
+            Owned_ = ProcessSync_.WaitOne(msecs, false);
             return Owned_;
         }
 
