@@ -102,11 +102,9 @@ namespace PRIRETIA.ACE.Common
             try
             {
                 // If 64bit, replace software with software\Wow6432Node
-                int ptrSize = IntPtr.Size;
-
                 // IntPtr.Size is 8 only in a 64-bit process, so a 32-bit process on a 64-bit
                 // system keeps the plain path and relies on registry redirection instead.
-                if (8 == ptrSize)
+                if (8 == IntPtr.Size)
                 {
                     //*Small* mod (replace Software with Software\Wow6432Node)
                     SourceRemoveRoot = SourceRemoveRoot.ToLower(CultureInfo.InvariantCulture);
@@ -198,11 +196,9 @@ namespace PRIRETIA.ACE.Common
             try
             {
                 // If 64bit, replace software with software\Wow6432Node
-                int ptrSize = IntPtr.Size;
-
                 // Only the HKLM source path is redirected into Wow6432Node. The HKCU destination
                 // path is used unchanged.
-                if (8 == ptrSize)
+                if (8 == IntPtr.Size)
                 {
                     //*Small* mod (replace Software with Software\Wow6432Node)
                     source = source.ToLower(CultureInfo.InvariantCulture);
@@ -314,9 +310,7 @@ namespace PRIRETIA.ACE.Common
                 string destination = CCCRootRegistry;
 
                 // If 64bit, replace software with software\Wow6432Node
-                int ptrSize = IntPtr.Size;
-
-                if (8 == ptrSize)
+                if (8 == IntPtr.Size)
                 {
                     //*Small* mod (replace Software with Software\Wow6432Node)
                     source = source.ToLower(CultureInfo.InvariantCulture);

@@ -47,7 +47,7 @@ namespace PRIRETIA.ACE.CCC.Implementation
                 {
                     xc = xcLocal;
                     // Replaces the caller's spelling with the name the manifest holds.
-                    componentName = ((XCommon)xc).Name;
+                    componentName = xc.Name;
                     ok = true;
                 }
                 else
